@@ -2,9 +2,6 @@ using System;
 
 namespace SnowfieldSetup;
 
-/// <summary>Which phase an <see cref="InstallProgress"/> update refers to.</summary>
-internal enum InstallPhase { Status, Unpack, Shortcuts }
-
 /// <summary>Progress update during an install.</summary>
 internal sealed record InstallProgress(InstallPhase Phase, double Percent, long Done, long Total);
 

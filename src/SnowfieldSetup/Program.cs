@@ -33,7 +33,7 @@ namespace SnowfieldSetup
                     // that thread.
                     var context = new global::Microsoft.UI.Dispatching.DispatcherQueueSynchronizationContext(global::Microsoft.UI.Dispatching.DispatcherQueue.GetForCurrentThread());
                     global::System.Threading.SynchronizationContext.SetSynchronizationContext(context);
-                    _ = new global::SnowfieldSetup.App();
+                    new global::SnowfieldSetup.App();
                 });
             }
             catch (Exception ex)
