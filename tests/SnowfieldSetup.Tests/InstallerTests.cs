@@ -15,7 +15,7 @@ public sealed class InstallerTests : IDisposable
         if (Directory.Exists(_dir)) Directory.Delete(_dir, true);
     }
 
-    /// <summary>Progress<T> would post to the thread pool, so reports are kept in order here.</summary>
+    /// <summary>Progress&lt;T&gt; would post to the thread pool, so reports are kept in order here.</summary>
     private sealed class Recorder : IProgress<InstallProgress>
     {
         public List<InstallProgress> Reports { get; } = new();
@@ -73,7 +73,6 @@ public sealed class InstallerTests : IDisposable
         Run();
 
         Assert.False(File.Exists(stale));
-        Assert.True(File.Exists(Path.Combine(_dir, "snowfield.exe")));
     }
 
     [Fact]

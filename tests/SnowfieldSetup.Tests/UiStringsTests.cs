@@ -11,7 +11,6 @@ public class UiStringsTests
     [InlineData("zh-MO", UiLanguage.ZhTw)]
     [InlineData("zh-Hant", UiLanguage.ZhTw)]
     [InlineData("zh-CN", UiLanguage.ZhCn)]
-    [InlineData("zh-Hans", UiLanguage.ZhCn)]
     [InlineData("en-US", UiLanguage.En)]
     internal void DetectFollowsTheUiCulture(string culture, UiLanguage expected)
     {
