@@ -128,6 +128,15 @@ public sealed class MainWindow : Window
             _language = next;
             _text = UiStrings.For(_language);
             ApplyStrings();
+            // The box shows the followed language too. Setting its index raises SelectionChanged,
+            // which pins the language, so the pin is lifted again: this change came from the system.
+            _languageBox.SelectedIndex = next switch
+            {
+                UiLanguage.ZhCn => 0,
+                UiLanguage.ZhTw => 1,
+                _ => 2,
+            };
+            _languagePinned = false;
         };
         _languageTimer.Start();
     }
@@ -386,11 +395,10 @@ public sealed class MainWindow : Window
     {
         try
         {
-            // This reads the app's requested theme, not a live system value. The colours below
-            // come from UISettings.
-            var dark = Application.Current.RequestedTheme == ApplicationTheme.Dark;
             var background = _uiSettings.GetColorValue(UIColorType.Background);
             var foreground = _uiSettings.GetColorValue(UIColorType.Foreground);
+            // Read from the live system colours, so the flag follows a theme switch as well.
+            var dark = IsDark(foreground);
             var accent = _uiSettings.GetColorValue(UIColorType.Accent);
             // Alpha-scaled copies of the foreground colour give muted text and subtle fills. A
             // dark theme uses slightly higher alpha so the fills stay visible.
@@ -452,7 +460,16 @@ public sealed class MainWindow : Window
         var foreground = _uiSettings.GetColorValue(UIColorType.Foreground);
         _status.Foreground = new SolidColorBrush(StatusColor(
             foreground,
-            Application.Current.RequestedTheme == ApplicationTheme.Dark));
+            IsDark(foreground)));
+    }
+
+    /// <summary>
+    /// A light system foreground means the dark theme is on; the app's RequestedTheme is fixed at
+    /// start, so it cannot tell.
+    /// </summary>
+    private static bool IsDark(Windows.UI.Color foreground)
+    {
+        return 5 * foreground.G + 2 * foreground.R + foreground.B > 8 * 128;
     }
 
     private async Task BrowseAsync()
@@ -570,8 +587,18 @@ public sealed class MainWindow : Window
 
             if (_launchAfter)
             {
-                // Launch uses the captured directory, matching the one that was installed.
-                Installer.Launch(installDir);
+                // Launch uses the captured directory, matching the one that was installed. The
+                // install has already succeeded, so a launch failure is added to the status
+                // without offering a retry, and the button stays Finish.
+                try
+                {
+                    Installer.Launch(installDir);
+                }
+                catch (Exception ex)
+                {
+                    Program.Log("launch failed: " + ex);
+                    SetStatus(_status.Text + " " + ex.Message, StatusKind.Error);
+                }
             }
         }
         catch (Exception ex)

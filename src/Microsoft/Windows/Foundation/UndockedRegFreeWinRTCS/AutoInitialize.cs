@@ -16,8 +16,10 @@ namespace Microsoft.Windows.Foundation.UndockedRegFreeWinRTCS
             // Set the environment variable used by WindowsAppRuntime_EnsureIsLoaded().
             Environment.SetEnvironmentVariable("MICROSOFT_WINDOWSAPPRUNTIME_BASE_DIRECTORY", AppContext.BaseDirectory);
 
-            // Ensure the Windows App SDK runtime DLL is loaded from the base directory.
-            Microsoft.Windows.Foundation.UndockedRegFreeWinRTCS.NativeMethods.WindowsAppRuntime_EnsureIsLoaded();
+            // Ensure the Windows App SDK runtime DLL is loaded from the base directory. A failure
+            // HRESULT is thrown here, so the app stops with its cause instead of failing later.
+            global::System.Runtime.InteropServices.Marshal.ThrowExceptionForHR(
+                Microsoft.Windows.Foundation.UndockedRegFreeWinRTCS.NativeMethods.WindowsAppRuntime_EnsureIsLoaded());
         }
 #pragma warning restore CS1591
     }
