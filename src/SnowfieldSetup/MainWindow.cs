@@ -287,7 +287,7 @@ public sealed class MainWindow : Window
             }
 
             _launchAfter = !_launchAfter;
-            UpdateLaunchToggle();
+            UpdateToggles();
         };
         actionPanel.Children.Add(_launchToggle);
 
@@ -309,7 +309,7 @@ public sealed class MainWindow : Window
             }
 
             _desktopShortcut = !_desktopShortcut;
-            UpdateLaunchToggle();
+            UpdateToggles();
         };
         actionPanel.Children.Add(_desktopToggle);
 
@@ -331,11 +331,11 @@ public sealed class MainWindow : Window
             }
 
             _startMenuShortcut = !_startMenuShortcut;
-            UpdateLaunchToggle();
+            UpdateToggles();
         };
         actionPanel.Children.Add(_startMenuToggle);
 
-        UpdateLaunchToggle();
+        UpdateToggles();
         Grid.SetRow(actionPanel, 3);
         content.Children.Add(actionPanel);
 
@@ -353,7 +353,7 @@ public sealed class MainWindow : Window
     /// <summary>
     /// Redraws all three checkboxes and labels together, so any toggle can call this one method.
     /// </summary>
-    private void UpdateLaunchToggle()
+    private void UpdateToggles()
     {
         _launchCheck.Text = _launchAfter ? "☑" : "☐";
         _launchLabel.Text = _text.LaunchAfterInstall;
@@ -373,7 +373,7 @@ public sealed class MainWindow : Window
         _browseButton.Content = _text.Browse;
         _installerVersionText.Text = _text.InstallerVersionLabel + " " + _installerVersion;
         UpdateVersionText();
-        UpdateLaunchToggle();
+        UpdateToggles();
 
         // The button caption follows the current phase, so a language switch keeps the right
         // wording.
