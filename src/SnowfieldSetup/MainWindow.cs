@@ -549,12 +549,12 @@ public sealed class MainWindow : Window
         // update controls directly.
         var progress = new Progress<InstallProgress>(p =>
         {
-            // ActualWidth is 0 until layout has run, so fall back to 360, the track's fixed Width.
-            // For example, 45% gives a fill 162 wide.
+            // ActualWidth is 0 until layout has run, so fall back to the track's fixed Width.
+            // For example, 45% of 360 gives a fill 162 wide.
             var width = _progressTrack.ActualWidth;
             if (width <= 0)
             {
-                width = 360;
+                width = _progressTrack.Width;
             }
             _progressFill.Width = width * p.Percent / 100.0;
             var phase = p.Phase switch
